@@ -17,52 +17,24 @@ namespace Dalrodex.DocumentOutput.Monitor
             this.webServiceUrlTextBox = new System.Windows.Forms.TextBox();
             this.logEmailDetailsCheckBox = new System.Windows.Forms.CheckBox();
             this.saveButton = new System.Windows.Forms.Button();
-            this.mainMenuStrip.SuspendLayout();
             this.SuspendLayout();
-            // 
-            // mainMenuStrip
-            // 
             this.mainMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.exitToolStripMenuItem });
             this.mainMenuStrip.Location = new System.Drawing.Point(0, 0);
-            this.mainMenuStrip.Name = "mainMenuStrip";
             this.mainMenuStrip.Size = new System.Drawing.Size(484, 24);
-            // 
-            // exitToolStripMenuItem
-            // 
-            this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
             this.exitToolStripMenuItem.Text = Localization.Strings.MenuExit;
             this.exitToolStripMenuItem.Click += new System.EventHandler(this.ExitToolStripMenuItem_Click);
-            // 
-            // webServiceUrlLabel
-            // 
             this.webServiceUrlLabel.AutoSize = true;
             this.webServiceUrlLabel.Location = new System.Drawing.Point(12, 40);
-            this.webServiceUrlLabel.Name = "webServiceUrlLabel";
             this.webServiceUrlLabel.Text = "NAV web service URL:";
-            // 
-            // webServiceUrlTextBox
-            // 
             this.webServiceUrlTextBox.Location = new System.Drawing.Point(12, 60);
-            this.webServiceUrlTextBox.Name = "webServiceUrlTextBox";
             this.webServiceUrlTextBox.Size = new System.Drawing.Size(460, 20);
-            // 
-            // logEmailDetailsCheckBox
-            // 
             this.logEmailDetailsCheckBox.AutoSize = true;
             this.logEmailDetailsCheckBox.Location = new System.Drawing.Point(12, 92);
-            this.logEmailDetailsCheckBox.Name = "logEmailDetailsCheckBox";
             this.logEmailDetailsCheckBox.Text = "Log e-mail details";
-            // 
-            // saveButton
-            // 
             this.saveButton.Location = new System.Drawing.Point(397, 120);
-            this.saveButton.Name = "saveButton";
             this.saveButton.Size = new System.Drawing.Size(75, 23);
             this.saveButton.Text = "Save";
             this.saveButton.Click += new System.EventHandler(this.SaveButton_Click);
-            // 
-            // MainForm
-            // 
             this.ClientSize = new System.Drawing.Size(484, 155);
             this.Controls.Add(this.saveButton);
             this.Controls.Add(this.logEmailDetailsCheckBox);
@@ -72,13 +44,10 @@ namespace Dalrodex.DocumentOutput.Monitor
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MainMenuStrip = this.mainMenuStrip;
             this.MaximizeBox = false;
-            this.Name = "MainForm";
             this.Text = "Document Output Monitor";
             this.Load += new System.EventHandler(this.MainForm_Load);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
-            this.mainMenuStrip.ResumeLayout(false);
-            this.mainMenuStrip.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -32,14 +32,12 @@ namespace System.Management
             return Properties[propertyName].Value;
         }
 
-        /// <summary>
-        /// Only GetOwner exists: the user goes to args[0] and the domain to args[1].
-        /// </summary>
+        // Only GetOwner exists: the user goes to args[0] and the domain to args[1].
         public object InvokeMethod(string methodName, object[] args)
         {
             if (methodName != "GetOwner")
             {
-                throw new ManagementException("Method not found: " + methodName);
+                throw new ArgumentException("Method not found: " + methodName);
             }
             string uid = File.ReadAllLines($"/proc/{GetPropertyValue("ProcessId")}/status")
                 .First(l => l.StartsWith("Uid:")).Split(new[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries)[1];
@@ -49,9 +47,7 @@ namespace System.Management
             return 0u;
         }
 
-        /// <summary>
-        /// Name is the file name that Windows shows: for a program that Mono runs, its .exe.
-        /// </summary>
+        // Name is the file name that Windows shows: for a program that Mono runs, its .exe.
         internal static List<ManagementObject> GetProcesses()
         {
             List<ManagementObject> processes = new List<ManagementObject>();
@@ -77,31 +73,22 @@ namespace System.Management
             return processes;
         }
 
-        /// <summary>
-        /// Literals are compared without regard to case, as WQL does.
-        /// </summary>
+        // Literals are compared without regard to case, as WQL does.
         internal static List<ManagementObject> GetProcesses(string property, string literal)
         {
             return GetProcesses().Where(p => string.Equals(p.GetPropertyValue(property).ToString(), literal, StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
-        /// <summary>
-        /// Reads the literal compared with the property and undoes WQL's backslash escapes.
-        /// </summary>
+        // Reads the literal compared with the property and undoes WQL's backslash escapes.
         internal static string GetLiteral(string query, string property)
         {
             Match match = Regex.Match(query, property + @"\s*=\s*'((?:[^'\\]|\\.)*)'", RegexOptions.IgnoreCase);
             if (!match.Success)
             {
-                throw new ManagementException("Invalid query: " + query);
+                throw new ArgumentException("Invalid query: " + query);
             }
             return Regex.Replace(match.Groups[1].Value, @"\\(.)", "$1");
         }
-    }
-
-    public class ManagementException : SystemException
-    {
-        public ManagementException(string message) : base(message) { }
     }
 
     public class ManagementObjectSearcher
@@ -113,9 +100,7 @@ namespace System.Management
             this.queryString = queryString;
         }
 
-        /// <summary>
-        /// Select * From Win32_Process where Name='…' or where ProcessId = '…'.
-        /// </summary>
+        // Select * From Win32_Process where Name='…' or where ProcessId = '…'.
         public List<ManagementObject> Get()
         {
             string property = Regex.IsMatch(queryString, @"\bwhere\s+ProcessId\b", RegexOptions.IgnoreCase) ? "ProcessId" : "Name";
@@ -130,10 +115,8 @@ namespace System.Management
 
     public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);
 
-    /// <summary>
-    /// Polls every WITHIN seconds for processes of the query's name that appeared
-    /// (__InstanceCreationEvent) or went away (__InstanceDeletionEvent) since the last poll.
-    /// </summary>
+    // Polls every WITHIN seconds for processes of the query's name that appeared
+    // (__InstanceCreationEvent) or went away (__InstanceDeletionEvent) since the last poll.
     public class ManagementEventWatcher
     {
         private readonly object pollLock = new object();

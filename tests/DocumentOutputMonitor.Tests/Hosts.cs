@@ -94,13 +94,13 @@ namespace Dalrodex.DocumentOutput.Monitor.Tests
             return captions;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             // Outlook closes when its input ends; what doesn't is ended.
             foreach (Process process in processes.Where(p => !p.HasExited))
             {
                 process.StandardInput.Close();
-                if (!process.WaitForExit(2500))
+                if (!process.WaitForExit(2000))
                 {
                     process.Kill();
                 }

@@ -50,7 +50,7 @@ namespace Dalrodex.DocumentOutput.Monitor.Tests
 
                 Assert.Equal(new[] { Strings.SettingsNotSavedCaption }, captions);
                 Assert.False(form.IsDisposed);
-                form.Dispose();
+                Answer(form.Close, DialogResult.No);
             }
             finally
             {
