@@ -85,15 +85,22 @@ namespace Dalrodex.DocumentOutput.Monitor
 
             string queryPath = @"\\.\root\CIMV2";
 
-            ManagementObjectSearcher mos = new ManagementObjectSearcher(queryPath, query);
-            foreach (ManagementObject item in mos.Get())
+            // The searcher, its results and each object are disposed, as each holds WMI handles.
+            using (ManagementObjectSearcher mos = new ManagementObjectSearcher(queryPath, query))
+            using (ManagementObjectCollection results = mos.Get())
             {
-                var process = new ProcessInformation(item);
-                // This is an ordinal, case-sensitive comparison of the user name only. A process
-                // whose GetOwner call failed has a null owner and never matches a given name.
-                if (username == null || process.OwnerUsername == username)
+                foreach (ManagementObject item in results)
                 {
-                    processes.Add(process);
+                    using (item)
+                    {
+                        var process = new ProcessInformation(item);
+                        // This is an ordinal, case-sensitive comparison of the user name only. A process
+                        // whose GetOwner call failed has a null owner and never matches a given name.
+                        if (username == null || process.OwnerUsername == username)
+                        {
+                            processes.Add(process);
+                        }
+                    }
                 }
             }
             return processes;

@@ -4,6 +4,7 @@
 namespace System.Management
 {
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.IO;
     using System.Linq;
     using System.Text.RegularExpressions;
@@ -14,7 +15,7 @@ namespace System.Management
         public object Value { get; internal set; }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : Component
     {
         public Dictionary<string, PropertyData> Properties { get; } = new Dictionary<string, PropertyData>(StringComparer.OrdinalIgnoreCase);
 
@@ -91,7 +92,15 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    // Holds no handles, as the processes are read from /proc.
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        internal ManagementObjectCollection(IEnumerable<ManagementObject> processes) : base(processes) { }
+
+        public void Dispose() { }
+    }
+
+    public class ManagementObjectSearcher : Component
     {
         private readonly string queryString;
 
@@ -101,10 +110,10 @@ namespace System.Management
         }
 
         // Select * From Win32_Process where Name='…' or where ProcessId = '…'.
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             string property = Regex.IsMatch(queryString, @"\bwhere\s+ProcessId\b", RegexOptions.IgnoreCase) ? "ProcessId" : "Name";
-            return ManagementObject.GetProcesses(property, ManagementObject.GetLiteral(queryString, property));
+            return new ManagementObjectCollection(ManagementObject.GetProcesses(property, ManagementObject.GetLiteral(queryString, property)));
         }
     }
 
