@@ -66,8 +66,7 @@ namespace Dalrodex.DocumentOutput.Monitor
             string queryString = "Select * From Win32_Process where ProcessId = '" + EscapeWql(processId) + "'";
             List<ProcessInformation> processes = ExecuteWin32ProcessQuery(queryString);
 
-            ProcessInformation result = processes.Count > 0 ? processes[0] : null;
-            return result;
+            return processes.Count > 0 ? processes[0] : null;
         }
 
         /// <summary>
@@ -179,9 +178,8 @@ namespace Dalrodex.DocumentOutput.Monitor
         {
             try
             {
-                object objId = mo.GetPropertyValue("ProcessId");
                 // WMI returns ProcessId as a boxed uint32, and unboxing needs that exact type.
-                Id = ((uint)objId).ToString();
+                Id = ((uint)mo.GetPropertyValue("ProcessId")).ToString();
             }
             catch (Exception e)
             {
@@ -201,7 +199,7 @@ namespace Dalrodex.DocumentOutput.Monitor
                 String[] o = new String[2];
                 // GetOwner fills the array with its out parameters: the user at index 0 and the
                 // domain at index 1.
-                mo.InvokeMethod("GetOwner", (object[])o);
+                mo.InvokeMethod("GetOwner", o);
 
                 OwnerDomain = o[1];
                 OwnerUsername = o[0];
