@@ -99,7 +99,7 @@ namespace Dalrodex.DocumentOutput.Monitor
         
         private void RetryRegisterItemSendEvent(Object source, ElapsedEventArgs e)
         {
-            Log($"Retrying to start e-mail tracking.", false);
+            Log("Retrying to start e-mail tracking.", false);
             Log($"'RetryRegisterItemSendEvent' was raised at {e.SignalTime:HH:mm:ss.fff}", true);
             StartEmailTracking();
         }
@@ -131,8 +131,7 @@ namespace Dalrodex.DocumentOutput.Monitor
 
             LogProcess(processInformation, ProcessEvent.ENDED);
 
-            string pid = processInformation.Id;
-            StopEmailTracking(false, pid);
+            StopEmailTracking(false, processInformation.Id);
         }
 
         #region Logging methods
